@@ -18,6 +18,7 @@ namespace DeployLanguagePack
         private string TempDirectory = "";
         private string InstallDirectory = "";
         private string SystemDirectory = "";
+        private string System64Directory = "";
         private string CommonAppDataDirectory = "";
         private string AppDataDirectory = "";
         private string PrinterDirectory = "";
@@ -53,6 +54,9 @@ namespace DeployLanguagePack
             
             SystemDirectory = DirectoryEx.SystemDirectory();
             Logging.WriteInfo("SystemDirectory='{0}'", SystemDirectory);
+
+            System64Directory = DirectoryEx.System64Directory();
+            Logging.WriteInfo("System64Directory='{0}'", System64Directory);
 
             CommonAppDataDirectory = DirectoryEx.CommonApplicationDataDirectory();
             Logging.WriteInfo("CommonAppDataDirectory='{0}'", CommonAppDataDirectory);
@@ -441,7 +445,7 @@ namespace DeployLanguagePack
             else if (Path.Contains("[System64Folder]"))
             {
                 Path = Path.Replace("[System64Folder]", "").Trim(new char[] { '\\' });
-                Path = System.IO.Path.Combine(SystemDirectory, Path);
+                Path = System.IO.Path.Combine(System64Directory, Path);
             }
 
             Logging.WriteInfo("ActualizePath end: '{0}'", Path);

@@ -102,6 +102,20 @@ namespace DeployLanguagePack.Tool
             return paperportdir.TrimEnd(new char[] { '\\' });
         }
 
+        /// <summary>
+        /// The 64-bit system folder. A 32-bit process on a 64-bit OS reaches it through Sysnative,
+        /// since its own System32 is redirected to SysWOW64.
+        /// </summary>
+        public static string System64Directory()
+        {
+            string dir = Environment.GetFolderPath(Environment.SpecialFolder.System);
+            if (IntPtr.Size == 4 && SystemEx.Is64BitOperatingSystem())
+            {
+                dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "Sysnative");
+            }
+            return dir.TrimEnd(new char[] { '\\' });
+        }
+
         //С:\Documents and Settings\All Users\Application Data
         public static string CommonApplicationDataDirectory()
         {
