@@ -68,7 +68,7 @@ namespace DeployLanguagePack.Tool
 					int threadId = Thread.CurrentThread.ManagedThreadId;
 					using (StreamWriter sw = File.AppendText(LogFileName))
 					{
-                        string lines = string.Format("{0}> {1} {2}: {3} {4}", String.Format("{0}",threadId).PadRight(10), DateTime.Now.ToShortDateString(), DateTime.Now.ToString("hh:mm:ss.fff"), LogLevel(level), message);
+                        string lines = string.Format("{0}> {1} {2}: {3} {4}", String.Format("{0}",threadId).PadRight(10), DateTime.Now.ToShortDateString(), DateTime.Now.ToString("HH:mm:ss.fff"), LogLevel(level), message);
 						sw.WriteLine(lines);
 						sw.Flush();
 						Trace.WriteLine(lines);
