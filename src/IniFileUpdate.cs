@@ -99,9 +99,9 @@ namespace DeployLanguagePack
                     Logging.WriteInfo("New value:'{0}'", attrib);
                 }
 
-                if (attrib != "")
+                string securityAttrib = OutIni.Read(section, "SECURITYINI");
+                if (securityAttrib != "")
                 {
-                    string securityAttrib = OutIni.Read(section, "SECURITYINI");
                     
                     //Update the attribute
                     if (languagePrefix != null)
@@ -114,9 +114,9 @@ namespace DeployLanguagePack
                     Logging.WriteInfo("New value:'{0}'", securityAttrib);
                 }
 
-                if (attrib != "")
+                string fontAttrib = OutIni.Read(section, "FONTINI");
+                if (fontAttrib != "")
                 {
-                    string fontAttrib = OutIni.Read(section, "FONTINI");
 
                     //Update the attribute
                     if (languagePrefix != null)
@@ -129,9 +129,9 @@ namespace DeployLanguagePack
                     Logging.WriteInfo("New value:'{0}'", fontAttrib);
                 }
 
-                if (attrib != "")
+                string compressionAttrib = OutIni.Read(section, "COMPRESSIONINI");
+                if (compressionAttrib != "")
                 {
-                    string compressionAttrib = OutIni.Read(section, "COMPRESSIONINI");
 
                     //Update the attribute
                     if (languagePrefix != null)
@@ -185,9 +185,9 @@ namespace DeployLanguagePack
                     Logging.WriteInfo("New value:'{0}'", attrib);
                 }
 
-                if (attrib != "")
+                string securityAttrib = OutIni.Read(section, "SECURITYINI");
+                if (securityAttrib != "")
                 {
-                    string securityAttrib = OutIni.Read(section, "SECURITYINI");
 
                     //Update the attribute
                     if (languagePrefix != null)
@@ -200,9 +200,9 @@ namespace DeployLanguagePack
                     Logging.WriteInfo("New value:'{0}'", securityAttrib);
                 }
 
-                if (attrib != "")
+                string fontAttrib = OutIni.Read(section, "FONTINI");
+                if (fontAttrib != "")
                 {
-                    string fontAttrib = OutIni.Read(section, "FONTINI");
 
                     //Update the attribute
                     if (languagePrefix != null)
@@ -215,9 +215,9 @@ namespace DeployLanguagePack
                     Logging.WriteInfo("New value:'{0}'", fontAttrib);
                 }
 
-                if (attrib != "")
+                string compressionAttrib = OutIni.Read(section, "COMPRESSIONINI");
+                if (compressionAttrib != "")
                 {
-                    string compressionAttrib = OutIni.Read(section, "COMPRESSIONINI");
 
                     //Update the attribute
                     if (languagePrefix != null)
@@ -257,7 +257,7 @@ namespace DeployLanguagePack
                 {
                     englishFile = string.Format("{0}\\{1}", englishFile, atom);
                 }
-                englishFile = englishFile.Trim(new char[] { '\\' });
+                englishFile = englishFile.Substring(1);
             }
             catch
             {
