@@ -108,12 +108,11 @@ namespace DeployLanguagePack.Tool
         /// </summary>
         public static string System64Directory()
         {
-            string dir = Environment.GetFolderPath(Environment.SpecialFolder.System);
             if (IntPtr.Size == 4 && SystemEx.Is64BitOperatingSystem())
             {
-                dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "Sysnative");
+                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "Sysnative");
             }
-            return dir.TrimEnd(new char[] { '\\' });
+            return SystemDirectory();
         }
 
         //С:\Documents and Settings\All Users\Application Data
