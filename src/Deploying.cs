@@ -126,9 +126,9 @@ namespace DeployLanguagePack
             {
                 using (RegistryKey lm = RegistryEx.OpenBaseKey(RegistryHive.LocalMachine, RegistryEx.RegistryHiveType.X64, RegistryEx.RegistryAccessMask.QueryValue))
                 {
-                    using (RegistryKey cu = lm.OpenSubKey(@"SOFTWARE\Galtarix\PDF\V1"))
+                    using (RegistryKey key = lm.OpenSubKey(@"SOFTWARE\Galtarix\PDF\V1"))
                     {
-                        output = cu.GetValue("Edition").ToString();
+                        output = key.GetValue("Edition").ToString();
                     }
                 }
             }
@@ -142,9 +142,9 @@ namespace DeployLanguagePack
                 {
                     using (RegistryKey lm = RegistryEx.OpenBaseKey(RegistryHive.LocalMachine, RegistryEx.RegistryHiveType.X86, RegistryEx.RegistryAccessMask.QueryValue))
                     {
-                        using (RegistryKey cu = lm.OpenSubKey(@"SOFTWARE\Galtarix\PDF\V1"))
+                        using (RegistryKey key = lm.OpenSubKey(@"SOFTWARE\Galtarix\PDF\V1"))
                         {
-                            output = cu.GetValue("Edition").ToString();
+                            output = key.GetValue("Edition").ToString();
                         }
                     }
                 }
@@ -159,9 +159,9 @@ namespace DeployLanguagePack
                 {
                     using (RegistryKey lm = RegistryEx.OpenBaseKey(RegistryHive.LocalMachine, RegistryEx.RegistryHiveType.X86, RegistryEx.RegistryAccessMask.QueryValue))
                     {
-                        using (RegistryKey cu = lm.OpenSubKey(@"SOFTWARE\WOW6432Node\Galtarix\PDF\V1"))
+                        using (RegistryKey key = lm.OpenSubKey(@"SOFTWARE\WOW6432Node\Galtarix\PDF\V1"))
                         {
-                            output = cu.GetValue("Edition").ToString();
+                            output = key.GetValue("Edition").ToString();
                         }
                     }
                 }

@@ -96,10 +96,10 @@ namespace DeployLanguagePack.Tool
 
         public static string SystemDirectory()
         {
-            string paperportdir = "";
-            paperportdir = Environment.GetFolderPath(Environment.SpecialFolder.System);
+            string systemdir = "";
+            systemdir = Environment.GetFolderPath(Environment.SpecialFolder.System);
 
-            return paperportdir.TrimEnd(new char[] { '\\' });
+            return systemdir.TrimEnd(new char[] { '\\' });
         }
 
         /// <summary>
