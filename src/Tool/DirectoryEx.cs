@@ -115,7 +115,7 @@ namespace DeployLanguagePack.Tool
             return SystemDirectory();
         }
 
-        //С:\Documents and Settings\All Users\Application Data
+        //C:\Documents and Settings\All Users\Application Data
         public static string CommonApplicationDataDirectory()
         {
             string dir = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
